@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Carbon.Core.Assets.Json;
+using Carbon.Core.Collections.Extensions;
+using Carbon.Core.Extensions;
+using Carbon.Core.Services;
+
+namespace Carbon.Audio
+{
+    /// <summary>
+    /// Looks up external audio file lengths by localization ID or by exact filename.
+    /// </summary>
+    public class ExternalAudioSourcesMetadataService
+    {
+        private Dictionary<int, ExternalAudioSourceFileMetadata> mExternalSourceFileMetadataByLocID;
+        private Dictionary<string, ExternalAudioSourceFileMetadata> mExternalSourceFileMetadataByFilename;
+        private ExternalAudioSourcesMetadata mWwiseProjectData;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TryGetLengthForLocID(int locID, out int ms)
+        {
+            if (this.mExternalSourceFileMetadataByLocID.TryGetValue(locID, out var metadata))
+            {
+                ms = metadata.LengthMs;
+                return true;
+            }
+
+            // Failed lookups report kInvalidLength (-1), distinct from kNoLength (0).
+            ms = ExternalAudioSourceFileMetadata.kInvalidLength;
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public bool TryGetLengthForFilename(string filename, out int ms)
+        {
+            if (this.mExternalSourceFileMetadataByFilename.TryGetValue(filename, out var metadata))
+            {
+                ms = metadata.LengthMs;
+                return true;
+            }
+
+            ms = ExternalAudioSourceFileMetadata.kInvalidLength;
+            return false;
+        }
+    }
+}
