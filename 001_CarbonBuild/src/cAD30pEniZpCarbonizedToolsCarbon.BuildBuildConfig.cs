@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 
@@ -139,6 +140,41 @@ namespace Carbon.Build
                 // TypeInitializationException, and every later use of BuildConfig fails with it.
                 throw new Exception(exceptionMsg);
             }
+
+            // Each field takes the value of the key of its own name in its section.
+            KeyValuePairs paths = ini[kINIBuildPathsSection];
+            BuildRelativePath = paths.GetValueOrDefault(nameof(BuildRelativePath));
+            CommonBuildDataRelativePath = paths.GetValueOrDefault(nameof(CommonBuildDataRelativePath));
+            DebugBuildDataRelativePath = paths.GetValueOrDefault(nameof(DebugBuildDataRelativePath));
+            ReleaseBuildDataRelativePath = paths.GetValueOrDefault(nameof(ReleaseBuildDataRelativePath));
+            SolutionRelativePath = paths.GetValueOrDefault(nameof(SolutionRelativePath));
+            UnityLogFileRelativePath = paths.GetValueOrDefault(nameof(UnityLogFileRelativePath));
+            DLLAssetRelativePath = paths.GetValueOrDefault(nameof(DLLAssetRelativePath));
+            DLLPrebuildRelativePath = paths.GetValueOrDefault(nameof(DLLPrebuildRelativePath));
+
+            KeyValuePairs deploy = ini[kINIUnityBuildSettings];
+            bool ReadBool(string key) => bool.TryParse(deploy.GetValueOrDefault(key), out bool value) && value;
+            BuildExeName = deploy.GetValueOrDefault(nameof(BuildExeName));
+            SourceProjectPath = deploy.GetValueOrDefault(nameof(SourceProjectPath));
+            DeployPath = deploy.GetValueOrDefault(nameof(DeployPath));
+            PrefixBuildFolderWithDate = ReadBool(nameof(PrefixBuildFolderWithDate));
+            BuildFolder = deploy.GetValueOrDefault(nameof(BuildFolder));
+            PrefixBuildNameWithDate = ReadBool(nameof(PrefixBuildNameWithDate));
+            RandomizeBuildName = ReadBool(nameof(RandomizeBuildName));
+            BuildName = deploy.GetValueOrDefault(nameof(BuildName));
+            BuildNamePrefix = deploy.GetValueOrDefault(nameof(BuildNamePrefix));
+            BuildOptions = deploy.GetValueOrDefault(nameof(BuildOptions));
+            ExecuteMethod = deploy.GetValueOrDefault(nameof(ExecuteMethod));
+            DeployFoldersToBuild = deploy.GetValueOrDefault(nameof(DeployFoldersToBuild), string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            BuildInfoFile = deploy.GetValueOrDefault(nameof(BuildInfoFile));
+            AssetReportFile = deploy.GetValueOrDefault(nameof(AssetReportFile));
+            AssetBundleFolder = deploy.GetValueOrDefault(nameof(AssetBundleFolder));
+            SceneListFile = deploy.GetValueOrDefault(nameof(SceneListFile));
+            AddressablesProfile = deploy.GetValueOrDefault(nameof(AddressablesProfile));
+            BuildAddressablesWithPlayer = ReadBool(nameof(BuildAddressablesWithPlayer));
+            LogFile = deploy.GetValueOrDefault(nameof(LogFile));
+            GraphicsJobs = ReadBool(nameof(GraphicsJobs));
+            SkipReimport = ReadBool(nameof(SkipReimport));
         }
 
         #endregion Static Constructor

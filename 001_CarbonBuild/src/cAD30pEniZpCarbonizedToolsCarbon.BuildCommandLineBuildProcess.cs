@@ -13,6 +13,7 @@ namespace Carbon.Build
         public string ExecutablePath;
         public string Args;
         string LogFileToMonitor;
+        public int ExitCode;
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CommandLineBuildProcess(string exepath, string args)
         {
@@ -45,6 +46,13 @@ namespace Carbon.Build
                 }
             };
 
+            // Checked before Start so a missing executable gives a clear path in the error
+            // instead of a generic launch failure.
+            if (!File.Exists(process.StartInfo.FileName))
+            {
+                throw new FileNotFoundException($"Unable to locate executable to launch! Path:{process.StartInfo.FileName}");
+            }
+
             process.OutputDataReceived += OnOutput;
 
             var logStreamSource = new CancellationTokenSource();
@@ -64,20 +72,13 @@ namespace Carbon.Build
 
             try
             {
-                // Checked before Start so a missing executable gives a clear path in the error
-                // instead of a generic launch failure.
-                if (!File.Exists(process.StartInfo.FileName))
-                {
-                    throw new FileNotFoundException($"Unable to locate executable to launch! Path:{process.StartInfo.FileName}");
-                }
-
                 process.Start();
                 process.BeginOutputReadLine();
             }
             catch (Exception)
             {
-                // The exception is swallowed here; WaitForExit and ExitCode below then run on a
-                // process that may never have started.
+                // A failure after Start is swallowed here; WaitForExit and ExitCode below then
+                // run on the process that was killed.
                 process.CancelOutputRead();
                 process.OutputDataReceived -= OnOutput;
                 process.Kill();

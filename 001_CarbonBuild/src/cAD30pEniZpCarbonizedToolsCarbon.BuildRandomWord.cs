@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Carbon.Core.Numerics;
 using System;
 using System.Runtime.CompilerServices;
 

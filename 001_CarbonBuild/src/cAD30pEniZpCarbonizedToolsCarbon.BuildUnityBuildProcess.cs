@@ -8,6 +8,14 @@ namespace Carbon.Build
 	{
 		private static readonly string mUnityPath;
 
+		/// <summary>
+		/// Runs the Unity executable resolved by the static constructor.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public UnityBuildProcess() : base(mUnityPath, string.Empty)
+		{
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		static UnityBuildProcess()
 		{

@@ -261,6 +261,26 @@ namespace Carbon.Build
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void PostBuildDeployToPackage()
 		{
+			if (!ShouldDeployToPackage())
+			{
+				return;
+			}
+
+			string subTargetFolder = this.mSubTarget.ToLower().Replace(".automation", string.Empty);
+			string deployFolder = Array.Find(this.DeployFoldersToBuild, folder => folder.ToLower().Contains(subTargetFolder));
+			if (deployFolder != null)
+			{
+				CopyFolderToBuildFolder(deployFolder);
+			}
+
+			if (subTargetFolder == "ps4")
+			{
+				PostBuildDeployToPackage_PS4();
+			}
+			else if (subTargetFolder == "ps5")
+			{
+				PostBuildDeployToPackage_PS5();
+			}
 		}
 
         /// <summary>
@@ -313,6 +333,11 @@ namespace Carbon.Build
 					RedirectStandardError = true,
 				}
 			};
+			if(!File.Exists(process.StartInfo.FileName))
+			{
+				throw new FileNotFoundException($"Unable to locate executable to launch! Path:{process.StartInfo.FileName}");
+			}
+
 			DataReceivedEventHandler onOutput = delegate (object s, DataReceivedEventArgs e)
 			{
 				Log(e.Data);
@@ -331,11 +356,6 @@ namespace Carbon.Build
 
 			try
 			{
-				if(!File.Exists(process.StartInfo.FileName))
-				{
-					throw new FileNotFoundException($"Unable to locate executable to launch! Path:{process.StartInfo.FileName}");
-				}
-
 				process.Start();
 				process.BeginOutputReadLine();
 			}
@@ -552,9 +572,9 @@ namespace Carbon.Build
 					summary.Total_AllAssets.Add(assetInfo);
 				}
 
-				// Path.GetExtension keeps the leading dot, e.g. ".png", so these cases compare
-				// against the name when the extension is empty.
-				string ext = assetInfo.Extension;
+				// Path.GetExtension keeps the leading dot, e.g. ".png", which the cases below leave
+				// out; they compare against the name when the extension is empty.
+				string ext = assetInfo.Extension.TrimStart('.');
 
 				if (string.IsNullOrEmpty(ext))
 				{
