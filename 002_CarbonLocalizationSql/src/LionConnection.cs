@@ -51,7 +51,7 @@ namespace Carbon.Localization.Sql
 			/// The default language is the one UpdateEntry(id, entry), TryFindEntry(id, ...) and
 			/// TryGetMetadata use. It is also the fallback column in GetLanguageTable.
 			/// </summary>
-			public string  DefaultLanguage  {  [MethodImpl( MethodImplOptions.NoInlining )]  get {  return  mDefaultLanguage;  }  [MethodImpl( MethodImplOptions.NoInlining )]  set {  mDefaultLanguage  =  value;  }  }
+			public string  DefaultLanguage  {  [MethodImpl( MethodImplOptions.NoInlining )]  get {  return  mDefaultLanguage;  }  [MethodImpl( MethodImplOptions.NoInlining )]  set {  mDefaultLanguage  =  value;  DefaultLanguageChanged?.Invoke( value );  }  }
 			/// <summary>
 			/// Each read runs a query against information_schema, and it throws when no tables are
 			/// found.
@@ -83,6 +83,22 @@ namespace Carbon.Localization.Sql
 			string  mDatabase;
 			string  mUser;
 			SecureString mPassword;
+		#endregion
+
+		//-------.------------.-----------.-----------.-----------.-----------.--------//
+
+		#region constructor
+
+			[MethodImpl( MethodImplOptions.NoInlining )]
+			public LionConnection( string server, string port, string database, string user, SecureString password )
+			{
+				mServer    =  server;
+				mPort      =  port;
+				mDatabase  =  database;
+				mUser      =  user;
+				mPassword  =  password;
+			}
+
 		#endregion
 		
 		//-------.------------.-----------.-----------.-----------.-----------.--------//
@@ -165,7 +181,7 @@ namespace Carbon.Localization.Sql
 			[MethodImpl( MethodImplOptions.NoInlining )]
 			private void  Report( string s )
 			{
-				// The message is not forwarded. Listeners only get the current connection state.
+				DiagnosticMessageSent?.Invoke( s );
 				ConnectionStateChanged?.Invoke( mConnection.State );
 			}
 		#endregion
@@ -346,6 +362,8 @@ namespace Carbon.Localization.Sql
 				var query = Queries.GetAddLanguageQuery( mConnection, languageCode );
 
 				query.ExecuteNonQuery();
+
+				SupportedLanguagesChanged?.Invoke( languageCode, SupportedLanguages );
 			}
 
 

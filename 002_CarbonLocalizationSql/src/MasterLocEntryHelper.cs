@@ -61,7 +61,7 @@ namespace Carbon.Localization.Sql
 		/// Populate a LynxMasterLocEntry structure from database content.
 		/// </summary>
 		[MethodImpl( MethodImplOptions.NoInlining )]
-		public static void SetMasterLocEntry( LynxMasterLocEntry entry, MySqlDataReader reader, string contentLanguage )
+		public static void SetMasterLocEntry( ref LynxMasterLocEntry entry, MySqlDataReader reader, string contentLanguage )
 		{
 			// Content, Category, Speaker and Notes are copied only when they are non-NULL, so the
 			// constructor's defaults stay in place otherwise.
@@ -86,6 +86,8 @@ namespace Carbon.Localization.Sql
 			{
 				newMasterLoc.Notes = reader.GetString( "Notes" );
 			}
+
+			entry = newMasterLoc;
 		}
 	}
 }

@@ -197,9 +197,7 @@ namespace Carbon.Localization.Sql
 					if ( !reader.Read() )
 						return false;
 
-					// The entry is passed by value, and the populated object is created inside the
-					// callee, so the out entry stays at its default value.
-					MasterLocEntryHelper.SetMasterLocEntry( entry, reader, MasterLocEntryHelper.kMasterLanguageTable );
+					MasterLocEntryHelper.SetMasterLocEntry( ref entry, reader, MasterLocEntryHelper.kMasterLanguageTable );
 				}
 				return true;
 			}
@@ -249,9 +247,7 @@ namespace Carbon.Localization.Sql
 		{
 			var  query = Queries.GetExportMetadataQuery( connection.SqlConnection );
 
-			// The value read here is a single scalar, so a whole-table result cast to a dictionary
-			// throws instead of filling metadata.
-			var success = query.TryGetQueryResult<Dictionary<ulong,LocalizationMetadata>>( out metadata );
+			var success = query.TryGetQueryResult( out metadata );
 			metadata  =  success && metadata?.Count > 0  ?  metadata  :  new Dictionary<ulong, LocalizationMetadata>();
 		}
 	}

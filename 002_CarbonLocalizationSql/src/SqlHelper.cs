@@ -3,6 +3,7 @@
 	using System;
 	using System.Data;
 	using System.Collections.Generic;
+	using System.Linq;
 	using System.Runtime.CompilerServices;
 
 	using MySql.Data.MySqlClient;
@@ -155,15 +156,44 @@ namespace Carbon.Localization.Sql
 		/// Populates a localization metadata structure's properties
 		/// </summary>
 		[MethodImpl( MethodImplOptions.NoInlining )]
-		public static void GetLocalizationMetadata( LocalizationMetadata  metadata, MySqlDataReader reader )
+		public static void GetLocalizationMetadata( ref LocalizationMetadata  metadata, MySqlDataReader reader )
 		{
-			// Assigned to a copy passed by value. If LocalizationMetadata is a struct, the caller
-			// sees no change.
 			var  sp		= reader.GetNullableString(	"Speaker" );
 			var  nt		= reader.GetNullableString(	"Notes" );
 
+			metadata.ID          = reader.GetUInt64( "ID" );
 			metadata.Speaker     = sp;
 			metadata.Notes       = nt;
+		}
+
+		/// <summary>
+		/// Attempt to read the first row of a query into localization metadata.
+		/// </summary>
+		[MethodImpl( MethodImplOptions.NoInlining )]
+		public static bool TryGetQueryResult( this MySqlCommand cmd, out LocalizationMetadata result )
+		{
+			var found = cmd.TryGetQueryResult( out Dictionary<ulong, LocalizationMetadata> rows );
+			result = found ? rows.Values.First() : default( LocalizationMetadata );
+			return found;
+		}
+
+		/// <summary>
+		/// Attempt to read every row of a query into localization metadata, keyed by id.
+		/// </summary>
+		[MethodImpl( MethodImplOptions.NoInlining )]
+		public static bool TryGetQueryResult( this MySqlCommand cmd, out Dictionary<ulong, LocalizationMetadata> result )
+		{
+			result = new Dictionary<ulong, LocalizationMetadata>();
+			using ( MySqlDataReader reader = cmd.ExecuteReader() )
+			{
+				while ( reader.Read() )
+				{
+					var  metadata  =  new LocalizationMetadata();
+					GetLocalizationMetadata( ref metadata, reader );
+					result[ metadata.ID ] = metadata;
+				}
+			}
+			return result.Count > 0;
 		}
 	}
 }
