@@ -43,7 +43,7 @@ namespace Carbon.Audio
         /// One rollback collection per tag position in the current record, kept index-aligned with
         /// mRollbackTagEnumerators.
         /// </summary>
-        private Collection<AudioTagCollection> mRollbackTags;
+        private Collection<Collection<AudioTag>> mRollbackTags;
         /// <summary>
         /// Enumerators are structs, so each one advanced or reset must be written back into this
         /// collection to keep its position.
@@ -54,6 +54,19 @@ namespace Carbon.Audio
         public AudioDatabaseKeyValues KeyValues { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
         public Dictionary<WwiseShortID, AudioDatabaseQueryDefinition> QueryDefinitions { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
         public WwiseShortID MasterKey { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AudioDatabase(AudioDatabaseConfiguration configuration)
+        {
+            this.mEntries = new Dictionary<WwiseShortID, Entry>();
+            this.mKeyIndexScratchpad = new Dictionary<WwiseShortID, int>(kInitialCollectionSize);
+            this.mRollbackTags = new Collection<Collection<AudioTag>>();
+            this.mRollbackTagEnumerators = new Collection<Collection<AudioTag>.Enumerator>();
+            this.Query = new AudioTagCollection();
+            this.KeyValues = configuration.KeyValues;
+            this.QueryDefinitions = new Dictionary<WwiseShortID, AudioDatabaseQueryDefinition>(kInitialQueryDefinitionSize);
+            this.MasterKey = configuration.MasterKey;
+        }
 
         public DictionaryExtensions.ValueIterator<WwiseShortID, Entry> Values { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mEntries.GetValueIterator<WwiseShortID, Entry>(); }
 
@@ -96,7 +109,7 @@ namespace Carbon.Audio
             // own enumerator.
             while (this.mRollbackTags.Count < rollbackTagCount)
             {
-                var rollbackTags = new AudioTagCollection();
+                var rollbackTags = new Collection<AudioTag>();
                 this.mRollbackTags.Add(rollbackTags);
                 this.mRollbackTagEnumerators.Add(rollbackTags.GetEnumerator());
             }
@@ -108,10 +121,14 @@ namespace Carbon.Audio
             }
 
             // Filled after resizing because FindTagRollbackValues writes by index into an existing
-            // collection.
+            // collection. Query starts as the record itself, and each enumerator starts again
+            // before the first rollback value.
+            this.Query.Clear();
             for (int i = 0; i < rollbackTagCount; ++i)
             {
+                this.Query.Add(insertionRecord[i]);
                 this.FindTagRollbackValues(insertionRecord[i], this.mRollbackTags[i]);
+                this.mRollbackTagEnumerators[i] = this.mRollbackTags[i].GetEnumerator();
             }
         }
 
@@ -185,6 +202,7 @@ namespace Carbon.Audio
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool FindEntryAndWriteBack(AudioTagCollection queryTags, out Entry foundEntry)
         {
+            this.ExpandRollbackTagsToFitRecord(queryTags);
             if (this.FindEntry(queryTags, out foundEntry, out var queryDepth) == false)
             {
                 return false;
@@ -398,7 +416,7 @@ namespace Carbon.Audio
         /// tag each; an unknown key yields an empty collection.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void FindTagRollbackValues(AudioTag tag, AudioTagCollection rollbackValues)
+        private void FindTagRollbackValues(AudioTag tag, Collection<AudioTag> rollbackValues)
         {
             this.KeyValues.TryGetDefaultValue(tag.Key, out var defaultValue);
 

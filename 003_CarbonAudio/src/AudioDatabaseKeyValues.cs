@@ -30,6 +30,14 @@ namespace Carbon.Audio
         private readonly Dictionary<WwiseShortID, WwiseShortID> mValueToKey;
         private readonly Dictionary<WwiseShortID, WwiseShortID> mDefaultValues;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AudioDatabaseKeyValues()
+        {
+            this.mKeyValueSets = new Dictionary<WwiseShortID, Dictionary<WwiseShortID, AudioDatabaseKeyValue>>(kInitialDictionaryCapacity);
+            this.mValueToKey = new Dictionary<WwiseShortID, WwiseShortID>(kInitialValueToKeyCapacity);
+            this.mDefaultValues = new Dictionary<WwiseShortID, WwiseShortID>(kInitialDictionaryCapacity);
+        }
+
         /// <summary>
         /// A repeated value under the same key keeps the first record in the value set, while the
         /// reverse map keeps the key.

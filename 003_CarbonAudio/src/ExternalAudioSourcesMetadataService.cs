@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Carbon.Core.Assets.Json;
 using Carbon.Core.Collections.Extensions;
-using Carbon.Core.Extensions;
 using Carbon.Core.Services;
 
 namespace Carbon.Audio

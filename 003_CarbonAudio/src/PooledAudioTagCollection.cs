@@ -4,8 +4,8 @@ using Carbon.Core.Pooling;
 namespace Carbon.Audio
 {
     /// <summary>
-    /// Pooled collection; every Reserve must be paired with Release, and contents are not cleared
-    /// by the code here.
+    /// Pooled collection; every Reserve must be paired with Release, and a reserved collection
+    /// starts empty.
     /// </summary>
     public class PooledAudioTagCollection : AudioTagCollection, IReleasable
     {
@@ -28,7 +28,9 @@ namespace Carbon.Audio
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static PooledAudioTagCollection Reserve()
         {
-            return sPool.Reserve();
+            var collection = sPool.Reserve();
+            collection.Clear();
+            return collection;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -37,5 +37,23 @@ namespace Carbon.Audio
             this.mNames[hash] = name;
             return hash;
         }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public WwiseShortID AddName(string name, WwiseGuidType type, System.Guid guid)
+        {
+            return this.AddName(name);
+        }
+
+        /// <summary>
+        /// Forgets the names of the given project objects.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RemoveNames(IEnumerable<WwiseProjectObject> projectObjects)
+        {
+            foreach (var projectObject in projectObjects)
+            {
+                this.mNames.Remove(projectObject.Name.WwiseHash());
+            }
+        }
     }
 }

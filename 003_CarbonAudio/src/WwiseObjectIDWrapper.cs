@@ -115,6 +115,12 @@ namespace Carbon.Audio
         /// equal.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public static implicit operator WwiseObjectIDWrapper(Guid guid)
+        {
+            return new WwiseObjectIDWrapper(guid);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator ==(WwiseObjectIDWrapper a, WwiseObjectIDWrapper b)
         {
             return a.mGuid == b.mGuid;

@@ -72,6 +72,21 @@ namespace Carbon.Audio
 
         WwiseNameService mNameService;
 
+        public WwiseProjectDataService(string fullProjectFilename)
+        {
+            mFullProjectFilename = fullProjectFilename;
+        }
+
+        /// <summary>
+        /// The wrapper of a GUID string, with its short ID from the loaded project; an unknown GUID
+        /// stays unresolved.
+        /// </summary>
+        public WwiseObjectIDWrapper ResolveWwiseGuid(string guid)
+        {
+            WwiseObjectIDWrapper wrapper = Guid.Parse(guid);
+            return TryGetWwiseShortID(wrapper, out var id) ? new WwiseObjectIDWrapper(wrapper.Guid, id) : wrapper;
+        }
+
         /// <summary>
         /// For getting information about events.
         /// </summary>
@@ -82,7 +97,7 @@ namespace Carbon.Audio
 
         /// <summary>
         /// Succeeds only when the tag stored for eventID has tagKey as its Value; the Invalid ID on
-        /// either argument always fails with AudioTag.Empty.
+        /// either argument always fails with AudioTag.None.
         /// </summary>
         public bool TryGetEventTag(WwiseShortID eventID, WwiseShortID tagKey, out AudioTag tag)
         {
@@ -98,7 +113,7 @@ namespace Carbon.Audio
                 }
             }
 
-            tag = AudioTag.Empty;
+            tag = AudioTag.None;
 
             return false;
         }
@@ -148,9 +163,9 @@ namespace Carbon.Audio
                 String error = 
                     String.Format("Unexpected Wwise ID {0}!  No Wwise project object with that guid. " +
                         "Is the object referenced in WwiseProjects.xml?  Is your soundbanks in Sync?", wrapper);
-                if (Diagnostics.IsDebugging)
+                if (Debugger.IsAttached)
                 {
-                    Debug.LogError(error);
+                    error.Error();
                 }
             }
 
@@ -177,12 +192,8 @@ namespace Carbon.Audio
             if (TryGetSwitchValuesInGroup(tag.Key, out switchIDs))
             {
                 // Check if the switch value is legit
-                WwiseShortID shortID;
-                if (TryGetWwiseShortID(tag.Value, out shortID))
-                {
-                    if (switchIDs.Contains(shortID))
-                        return true;
-                }
+                if (switchIDs.Contains(tag.Value))
+                    return true;
             }
             return false;
         }
@@ -199,7 +210,7 @@ namespace Carbon.Audio
             mWwiseProjectData = ObjectSerializerPersister.PersistFromString<WwiseProjectData>(serializedData);
 
             // Validation
-            if (Diagnostics.IsDebugging)
+            if (Debugger.IsAttached)
             {
                 // Events
                 foreach (var internalEvent in mWwiseProjectData.Events)
@@ -209,7 +220,7 @@ namespace Carbon.Audio
                         String error =
                             String.Format("{0} {1} does not have a valid Wwise ID - Which should point to a Wwise project object. " +
                                 "Is your soundbanks in Sync?", internalEvent.GetType(), internalEvent.Name);
-                        Debug.LogError(error);
+                        error.Error();
                         continue;
                     }
                 }

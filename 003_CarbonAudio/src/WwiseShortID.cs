@@ -41,6 +41,14 @@ namespace Carbon.Audio
 			ObjectID = objectID;
 		}
 
+		public WwiseShortID(int objectID) : this((uint)objectID)
+		{
+		}
+
+		public WwiseShortID(WwiseObjectIDWrapper wrapper) : this(wrapper.ShortID.ObjectID)
+		{
+		}
+
 		public bool IsValid
 		{
 			get
