@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using Carbon.Core;
 using Carbon.Core.Assets.Json;
 using Carbon.Core.Collections.Extensions;
 using Carbon.Core.Services;
@@ -14,6 +15,27 @@ namespace Carbon.Audio
         private Dictionary<int, ExternalAudioSourceFileMetadata> mExternalSourceFileMetadataByLocID;
         private Dictionary<string, ExternalAudioSourceFileMetadata> mExternalSourceFileMetadataByFilename;
         private ExternalAudioSourcesMetadata mWwiseProjectData;
+
+        /// <summary>
+        /// Reads an ExternalAudioSourcesMetadata JSON file; files with a loc ID are found by it, and
+        /// every file by its name.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ExternalAudioSourcesMetadataService(string metadataFilename)
+        {
+            this.mWwiseProjectData = ObjectSerializerPersister.PersistFromString<ExternalAudioSourcesMetadata>(IOUtils.ReadAllText(metadataFilename));
+            this.mExternalSourceFileMetadataByLocID = new Dictionary<int, ExternalAudioSourceFileMetadata>();
+            this.mExternalSourceFileMetadataByFilename = new Dictionary<string, ExternalAudioSourceFileMetadata>();
+            foreach (var metadata in this.mWwiseProjectData.Files)
+            {
+                if (metadata.HasLocID)
+                {
+                    this.mExternalSourceFileMetadataByLocID[metadata.LocID] = metadata;
+                }
+
+                this.mExternalSourceFileMetadataByFilename[metadata.Filename] = metadata;
+            }
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool TryGetLengthForLocID(int locID, out int ms)

@@ -33,12 +33,24 @@ namespace Carbon.Audio
         public static void RegisterForImportOnly(WwiseProjectDataService dataService)
         {
             sResolver = dataService.ResolveWwiseGuid;
+            RegisterWithJsonMapper();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void RegisterForSerialization()
         {
             sResolver = ImportWwiseObjectIDWrapper;
+            RegisterWithJsonMapper();
+        }
+
+        /// <summary>
+        /// A wrapper is written to JSON as its GUID string and read back through the resolver.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void RegisterWithJsonMapper()
+        {
+            JsonMapper.RegisterExporter<WwiseObjectIDWrapper>(ExportWwiseObjectIDWrapper);
+            JsonMapper.RegisterImporter<string, WwiseObjectIDWrapper>(ImportAndResolveWwiseObjectIDWrapper);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -57,6 +57,27 @@ foreach (var (key, values) in store.TagInfosByKey)
 	Console.WriteLine($"  {names.GetName(key)}: {string.Join(", ", values)}");
 }
 
+// The Wwise project: its data is loaded on SetUp, with the name service bound.
+var project = new WwiseProjectDataService(Path.Combine(data, "WwiseProjectData.json"));
+((IUse<WwiseNameService>)project).Bind(names);
+((ISetUp)project).SetUp();
+Console.WriteLine($"Events: {string.Join(", ", project.Events.Select(projectEvent => $"{projectEvent.Name} ({projectEvent.Duration})"))}");
+var footstepGuid = project.Events.First().WwiseObjectIDWrapper;
+project.TryGetFullyQualifiedName(footstepGuid, out string qualifiedName);
+Console.WriteLine($"Play_Footstep: short ID {project.GetWwiseShortID(footstepGuid)}, named {names.GetName(project.GetWwiseShortID(footstepGuid))}, at {qualifiedName}");
+Console.WriteLine($"Surface=Grass is a valid switch: {project.IsSwitchWwiseValid(new AudioTag(surface, "Grass".WwiseHash()))}; Surface=Mud: {project.IsSwitchWwiseValid(new AudioTag(surface, "Mud".WwiseHash()))}");
+WwiseObjectIDWrapper.RegisterForSerialization();
+string json = LitJson.JsonMapper.ToJson(new[] { footstepGuid });
+WwiseObjectIDWrapper.RegisterForImportOnly(project);
+var resolved = LitJson.JsonMapper.ToObject<WwiseObjectIDWrapper[]>(json)[0];
+Console.WriteLine($"Wrapper as JSON: {json}; read back resolved: {resolved.IsResolved}, short ID {resolved.ShortID}");
+((ISetUp)project).TearDown();
+
+var externalSources = new ExternalAudioSourcesMetadataService(Path.Combine(data, "ExternalSources.json"));
+externalSources.TryGetLengthForLocID(1002, out int farewellMs);
+externalSources.TryGetLengthForFilename("ambience_wind.wem", out int windMs);
+Console.WriteLine($"Length of loc ID 1002: {farewellMs} ms; of ambience_wind.wem: {windMs} ms");
+
 /// <summary>
 /// One footstep event per line, with the surface and weather it is played for.
 /// </summary>
