@@ -7,7 +7,21 @@ namespace Carbon.Core.ObjectMetrics
 	/// </summary>
 	public class ObjectInfo
 	{
-		public string Path;
+		private string mPath;
+
+		/// <summary>
+		/// Setting the path reads the size of the file there once, into ContentSize.
+		/// </summary>
+		public string Path
+		{
+			get => mPath;
+			set
+			{
+				mPath = value;
+				ContentSize = File.Exists(value) ? new FileInfo(value).Length : 0;
+			}
+		}
+
 		public string Name;
 		public string Extension;
 		public bool IsKeeper;
@@ -16,6 +30,6 @@ namespace Carbon.Core.ObjectMetrics
 		/// <summary>
 		/// Size in bytes of the file at Path, 0 where there is none.
 		/// </summary>
-		public long ContentSize => File.Exists(Path) ? new FileInfo(Path).Length : 0;
+		public long ContentSize { get; private set; }
 	}
 }
