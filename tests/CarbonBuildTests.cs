@@ -138,7 +138,7 @@ namespace Carbon.Tests
 			Assert.True(File.Exists(Path.Combine(folder, "Deploy/PS5/param.json")));
 			Assert.Contains("Unity stand-in: building 'PS5_-1234-Nightly-PS5' from UnityProject", mLog);
 			Assert.Contains(mLog, line => line != null && line.Contains("-logFile \"ps5_Release.log\"") && line.Contains("-defines PS5SCLOAD_INCLUDE_BUILDTIME") && line.Contains("-skipimport=1"));
-			Assert.Equal("Revision: PS5\n", File.ReadAllText("BuildInfo.txt"));
+			Assert.Equal("Revision: 1234\n", File.ReadAllText("BuildInfo.txt"));
 			string report = File.ReadAllText("AssetReport.txt");
 			Assert.Contains("Total_AllAssets: 2 assets, 500 bytes", report);
 			Assert.Contains("Total_Textures: 1 assets, 300 bytes", report);

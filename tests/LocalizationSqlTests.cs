@@ -110,9 +110,10 @@ namespace Carbon.Tests
 			Assert.False(mConnection.TryFindEntry("fr", id + 1, out _));
 
 			ulong master = mConnection.InsertEntry("Goodbye");
-			mConnection.RemoveEntry("fr", master);
+			mConnection.RemoveEntry("fr", id);
+			Assert.Equal((false, true), (mConnection.TryFindEntry("fr", id, out _), mConnection.TryFindEntry(master, out _)));
+			mConnection.RemoveEntry(master);
 			Assert.False(mConnection.TryFindEntry(master, out _));
-			Assert.True(mConnection.TryFindEntry("fr", id, out _));
 		}
 
 		[Fact]
@@ -140,6 +141,9 @@ namespace Carbon.Tests
 			Assert.Equal((hello, "Guard", "Shouted"), (metadata.ID, metadata.Speaker, metadata.Notes));
 			Assert.True(mConnection.TryFillMetadata(bye, out metadata));
 			Assert.Equal((bye, (string)null), (metadata.ID, metadata.Speaker));
+			mConnection.AddLanguage("de");
+			mConnection.Import("de", new Dictionary<ulong, string> { [hello] = "Hallo" });
+			Assert.True(mConnection.TryFillMetadata(hello, out metadata) && metadata.Speaker == "Guard");
 			Assert.False(mConnection.TryGetMetadata(bye + 1, out _));
 			Assert.False(mConnection.TryFillMetadata(bye + 1, out _));
 

@@ -12,7 +12,8 @@ namespace Carbon.Tests
 	{
 		private const string kFootstep = "00000000-0000-0000-0000-000000000001";
 		private const string kGrass = "00000000-0000-0000-0000-000000000004";
-		private static readonly string sProject = ("{'Events':[{'Name':'Play_Footstep','Guid':'" + kFootstep + "','Duration':1,'Tags':[{'Key':{'ObjectID':1834394558},'Value':{'ObjectID':4248645337}}]}]," +
+		private static readonly string sProject = ("{'Events':[{'Name':'Play_Footstep','Guid':'" + kFootstep + "','Duration':1,'Tags':[{'Key':{'ObjectID':1834394558},'Value':{'ObjectID':4248645337}}]}," +
+			"{'Name':'Play_Footstep_Run','Guid':'00000000-0000-0000-0000-000000000002','Tags':[{'Key':{'ObjectID':1834394558},'Value':{'ObjectID':1216965916}}]}]," +
 			"'Switches':[{'Name':'Surface','Guid':'00000000-0000-0000-0000-000000000003','Values':[{'Name':'Grass','Guid':'" + kGrass + "'}]}]," +
 			"'States':[{'Name':'GameState','Guid':'00000000-0000-0000-0000-000000000006','Values':[{'Name':'Menu','Guid':'00000000-0000-0000-0000-000000000007'}]}]," +
 			"'Parameters':[{'Name':'Speed','Guid':'00000000-0000-0000-0000-000000000009'}]}").Replace('\'', '"');
@@ -41,7 +42,9 @@ namespace Carbon.Tests
 			Assert.True(mProject.TryGetEvent(footstep, out WwiseProjectEvent projectEvent));
 			Assert.Equal((Guid.Parse(kFootstep), WwiseProjectEvent.DurationType.Looping), (projectEvent.Guid, projectEvent.Duration));
 			Assert.Equal(new AudioTag("Surface".WwiseHash(), "Grass".WwiseHash()), projectEvent.Tags.Single());
-			Assert.Equal(6, mProject.ProjectObjects.Count());
+			Assert.Equal(new[] { projectEvent.Tags.Single(), new AudioTag("Surface".WwiseHash(), "Stone".WwiseHash()), AudioTag.None },
+				new[] { (footstep, "Surface"), ("Play_Footstep_Run".WwiseHash(), "Surface"), (footstep, "GameState") }.Select(query => mProject.TryGetEventTag(query.Item1, query.Item2.WwiseHash(), out AudioTag tag) ? tag : AudioTag.None));
+			Assert.Equal(7, mProject.ProjectObjects.Count());
 			Assert.True(mProject.TryGetProjectObject(Guid.Parse("00000000-0000-0000-0000-000000000009"), out WwiseProjectObject speed));
 			Assert.Equal(WwiseGuidType.RTPC, speed.GuidType());
 			Assert.Equal(footstep, mProject.GetWwiseShortID(projectEvent.WwiseObjectIDWrapper));

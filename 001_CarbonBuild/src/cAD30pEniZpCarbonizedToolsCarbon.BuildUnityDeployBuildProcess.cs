@@ -536,7 +536,7 @@ namespace Carbon.Build
 			{
 				using (StreamWriter streamWriter = new StreamWriter(fileStream))
 				{
-					streamWriter.WriteLine("Revision: " + this.mSubTarget);
+					streamWriter.WriteLine("Revision: " + SourceControl.Instance.GetLatestRevision().ToString());
 				}
 			}
 		}

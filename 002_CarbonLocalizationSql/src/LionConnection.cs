@@ -284,9 +284,7 @@ namespace Carbon.Localization.Sql
 			[MethodImpl( MethodImplOptions.NoInlining )]
 			public void RemoveEntry( string language, ulong id )
 			{
-				// The language argument has no effect here. The delete always targets the master
-				// table.
-				var  query = Queries.GetRemoveQuery( mConnection, id );
+				var  query = Queries.GetRemoveQuery( mConnection, id, language );
 
 				query.ExecuteNonQuery();
 

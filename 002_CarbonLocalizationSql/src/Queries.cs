@@ -194,13 +194,13 @@ namespace Carbon.Localization.Sql
 		}
 
 		/// <summary>
-		/// Always deletes from the master table, whatever language the caller has in mind.
+		/// Deletes from the given language's table, the master table when none is given.
 		/// </summary>
 		[MethodImpl( MethodImplOptions.NoInlining )]
-		public static MySqlCommand GetRemoveQuery( MySqlConnection connection, ulong id )
+		public static MySqlCommand GetRemoveQuery( MySqlConnection connection, ulong id, string language = MasterLocEntryHelper.kMasterLanguageTable )
 		{
 			var query =  @"
-							DELETE FROM `localization`.`#lang#` WHERE id = @id".Replace( "#lang#", MasterLocEntryHelper.kMasterLanguageTable );
+							DELETE FROM `localization`.`#lang#` WHERE id = @id".Replace( "#lang#", language?.Replace( "`", "``" ) );
 
 			//create the query
 

@@ -125,8 +125,8 @@ namespace Carbon.Localization.Sql
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public static bool TryFillMetadata( this LionConnection connection, ulong id, out LocalizationMetadata metadata )
 		{
-			// Every table is queried in the order information_schema returns them. The first table
-			// that has the id wins.
+			// Every table is queried in the order information_schema returns them. Each field takes
+			// the first non-null value that any table holds for the id.
 			var  languages  = connection.SupportedLanguages;
 			LocalizationMetadata? result  =  null;
 			foreach ( var lang in languages )
@@ -137,10 +137,7 @@ namespace Carbon.Localization.Sql
 
 					if ( success )
 					{
-						if ( result == null )
-						{
-							result = metadata1;
-						}
+						result = new LocalizationMetadata { ID = id, Speaker = result?.Speaker ?? metadata1.Speaker, Notes = result?.Notes ?? metadata1.Notes };
 					}
 				}
 			}

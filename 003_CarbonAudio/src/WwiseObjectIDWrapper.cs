@@ -122,16 +122,16 @@ namespace Carbon.Audio
             return sResolver(s);
         }
 
-        /// <summary>
-        /// Equality ignores the short ID, so resolved and unresolved wrappers of one GUID are
-        /// equal.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static implicit operator WwiseObjectIDWrapper(Guid guid)
         {
             return new WwiseObjectIDWrapper(guid);
         }
 
+        /// <summary>
+        /// Equality ignores the short ID, so resolved and unresolved wrappers of one GUID are
+        /// equal.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool operator ==(WwiseObjectIDWrapper a, WwiseObjectIDWrapper b)
         {

@@ -30,8 +30,8 @@ namespace Carbon.Audio
     public class WwiseProjectEvent : WwiseProjectObject
     {
         /// <summary>
-        /// Tags are read by the data service into a table keyed by tag key, where a key may appear
-        /// only once across all events.
+        /// Tags are read by the data service into a table keyed by the event and the tag key, so an
+        /// event carries at most one tag of a key, and several events may carry tags of one key.
         /// </summary>
         public List<AudioTag> Tags = new List<AudioTag>();
 

@@ -96,8 +96,8 @@ namespace Carbon.Audio
         }
 
         /// <summary>
-        /// Succeeds only when the tag stored for eventID has tagKey as its Value; the Invalid ID on
-        /// either argument always fails with AudioTag.None.
+        /// Gives the tag of key tagKey that the event eventID carries; an event without one, or the
+        /// Invalid ID on either argument, fails with AudioTag.None.
         /// </summary>
         public bool TryGetEventTag(WwiseShortID eventID, WwiseShortID tagKey, out AudioTag tag)
         {
@@ -105,7 +105,7 @@ namespace Carbon.Audio
 
             if (eventID.IsValid && tagKey.IsValid)
             {
-                if (mEventTags.TryGetValue(eventID, out tempTag) && tempTag.Value == tagKey)
+                if (mEventTags.TryGetValue(WwiseShortID.Combine(eventID, tagKey), out tempTag) && tempTag.Key == tagKey)
                 {
                     tag = tempTag;
 
@@ -208,6 +208,9 @@ namespace Carbon.Audio
             // Create and populate mWwiseProjectData
             string serializedData = IOUtils.ReadAllText(fullWwiseProjectDataFilename);
             mWwiseProjectData = ObjectSerializerPersister.PersistFromString<WwiseProjectData>(serializedData);
+            Switches = mWwiseProjectData.Switches.AsReadOnly();
+            States = mWwiseProjectData.States.AsReadOnly();
+            Parameters = mWwiseProjectData.Parameters.AsReadOnly();
 
             // Validation
             if (Debugger.IsAttached)
@@ -311,15 +314,16 @@ namespace Carbon.Audio
         {
             mEventTags = new Dictionary<WwiseShortID, AudioTag>();
 
-            foreach (WwiseProjectEvent internalEvent in mEvents.Values)
+            foreach (KeyValuePair<WwiseShortID, WwiseProjectEvent> internalEvent in mEvents)
             {
-                foreach (AudioTag tag in internalEvent.Tags)
+                foreach (AudioTag tag in internalEvent.Value.Tags)
                 {
-                    // The first tag seen for a key is kept; later duplicates trigger Debug.Fail
-                    // and are dropped.
-                    if (!mEventTags.ContainsKey(tag.Key))
+                    // Several events may carry tags of one key; an event's first tag of a key is
+                    // kept, and a second one of that key triggers Debug.Fail and is dropped.
+                    var eventTagKey = WwiseShortID.Combine(internalEvent.Key, tag.Key);
+                    if (!mEventTags.ContainsKey(eventTagKey))
                     {
-                        mEventTags.Add(tag.Key, tag);
+                        mEventTags.Add(eventTagKey, tag);
                     }
                     else
                     {
