@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Threading.Tasks;
 using Carbon.Build;
 using Xunit;
 
@@ -21,7 +23,7 @@ namespace Carbon.Tests
 		{
 			Directory.CreateDirectory(Path.Combine(mWorkspace, "Game"));
 			Directory.SetCurrentDirectory(Path.Combine(mWorkspace, "Game"));
-			BuildProcess.sOnLog = (type, message) => mLog.Add(message);
+			BuildProcess.sOnLog = (type, message) => { lock (mLog) mLog.Add(message); };
 			SolutionConfig.UnityPathOverride = Path.Combine(AppContext.BaseDirectory, "Unity.exe");
 		}
 
@@ -91,6 +93,11 @@ namespace Carbon.Tests
 			Assert.Equal(3, process.ExitCode);
 			Assert.Contains("from-stdout", mLog);
 			Assert.Contains("from-log", mLog);
+
+			// An error stream larger than the pipe buffer is read, so the tool does not block on it.
+			var noisy = new CommandLineBuildProcess("/bin/sh", "-c \"yes from-stderr | head -n 20000 >&2\"");
+			Assert.True(Task.Run(noisy.RunProcess).Wait(TimeSpan.FromSeconds(30)));
+			Assert.Contains("from-stderr", mLog);
 		}
 
 		[Fact]
@@ -102,6 +109,12 @@ namespace Carbon.Tests
 			UnityDeployBuildProcess build = CreateBuild("PS5", "/no/such/Unity.exe");
 			error = Assert.Throws<FileNotFoundException>(() => build.RunProcess());
 			Assert.Contains("/no/such/Unity.exe", error.Message);
+
+			// A file that exists but cannot be started fails with the start's own error.
+			WriteFile("NotExecutable", "");
+			Assert.Throws<Win32Exception>(() => new CommandLineBuildProcess(Path.GetFullPath("NotExecutable"), "").RunProcess());
+			build = CreateBuild("PS5", Path.GetFullPath("NotExecutable"));
+			Assert.Throws<Win32Exception>(() => build.RunProcess());
 		}
 
 		private UnityDeployBuildProcess CreateBuild(string subtarget, string unityPath)
@@ -160,6 +173,22 @@ namespace Carbon.Tests
 			Assert.Matches(@"^Switch_\d{4}\.\d\d\.\d\d@\d\d\.\d\d\.\d\d-\w+ \w+-0-Switch$", build.FullBuildName);
 			Assert.DoesNotContain(mLog, line => line != null && line.Contains("-buildpath"));
 			Assert.False(Directory.Exists("Builds"));
+		}
+
+		[Fact]
+		public void UnityDeployReadsErrorStreamAndSkipsAnUnsetReport()
+		{
+			WriteFile("NoisyUnity", "#!/bin/sh\nyes from-stderr | head -n 20000 >&2\n");
+			File.SetUnixFileMode("NoisyUnity", UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+			UnityDeployBuildProcess build = CreateBuild("PS5", Path.GetFullPath("NoisyUnity"));
+			build.AssetReportFile = null;
+
+			Task<int> run = Task.Run(build.RunProcess);
+
+			Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+			Assert.Equal(0, run.Result);
+			Assert.Contains("from-stderr", mLog);
+			Assert.True(File.Exists("BuildInfo.txt"));
 		}
 	}
 }

@@ -31,7 +31,7 @@ namespace Carbon.Build
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int RunProcess()
         {
-            Process process = new Process
+            using Process process = new Process
             {
                 EnableRaisingEvents = true,
                 StartInfo = new ProcessStartInfo
@@ -54,6 +54,7 @@ namespace Carbon.Build
             }
 
             process.OutputDataReceived += OnOutput;
+            process.ErrorDataReceived += OnOutput;
 
             var logStreamSource = new CancellationTokenSource();
             StreamReader sr = null;
@@ -70,15 +71,24 @@ namespace Carbon.Build
                 var tracker = new StreamLogDrainer(sr, LogFileToMonitor, logStreamSource.Token, OnOutput);
             }
 
+            bool started = false;
             try
             {
-                process.Start();
+                started = process.Start();
                 process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
             }
             catch (Exception)
             {
-                // A failure after Start is swallowed here; WaitForExit and ExitCode below then
-                // run on the process that was killed.
+                // A failure to start is thrown on once the log is closed. A failure after Start is
+                // swallowed here; WaitForExit and ExitCode below then run on the process that was
+                // killed.
+                if (!started)
+                {
+                    logStreamSource.Cancel();
+                    sr?.Close();
+                    throw;
+                }
                 process.CancelOutputRead();
                 process.OutputDataReceived -= OnOutput;
                 process.Kill();

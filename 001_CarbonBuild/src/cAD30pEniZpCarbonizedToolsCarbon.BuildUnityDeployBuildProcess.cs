@@ -320,8 +320,7 @@ namespace Carbon.Build
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RunProcessWithOutput(string fileName, string arguments)
 		{
-			Process process = default(Process);
-			process = new Process
+			using Process process = new Process
 			{
 				EnableRaisingEvents = true,
 				StartInfo = new ProcessStartInfo
@@ -343,6 +342,7 @@ namespace Carbon.Build
 				Log(e.Data);
 			};
 			process.OutputDataReceived += onOutput;
+			process.ErrorDataReceived += onOutput;
 
 			var logStreamSource = new CancellationTokenSource();
 			// The log stream is opened before launch, with FileMode.OpenOrCreate so it can be
@@ -354,16 +354,22 @@ namespace Carbon.Build
 			Log($"fileName: {fileName}");
 			Log($"arguments: {arguments}");
 
+			bool started = false;
 			try
 			{
-				process.Start();
+				started = process.Start();
 				process.BeginOutputReadLine();
+				process.BeginErrorReadLine();
 			}
 			catch (Exception ex)
 			{
-				process.CancelOutputRead();
-				process.OutputDataReceived -= onOutput;
-				process.Kill();
+				// A process that never started has no output read to cancel and nothing to kill.
+				if (started)
+				{
+					process.CancelOutputRead();
+					process.OutputDataReceived -= onOutput;
+					process.Kill();
+				}
 
 				logStreamSource.Cancel();
 				sr.Close();
@@ -443,8 +449,7 @@ namespace Carbon.Build
 				simpleArgs += " " + string.Join(" ", this.AdditionalArgs);
 			}
 
-			// The report path is not quoted, so a path with spaces splits into separate arguments.
-			simpleArgs += " -reportfile " + AssetReportFile;
+			simpleArgs += " -reportfile " + "\"" + AssetReportFile + "\"";
 
 			// Picks the build-options tail once, after all other flags have been assembled.
 			string args = "-publishing -cleanbackup 50 -backuprequiresclean " + ((BuildOptions == "None" && !simpleArgs.Contains("-development")) ? simpleArgs : (simpleArgs + extraBuildOptions));
@@ -463,9 +468,7 @@ namespace Carbon.Build
 				// own leading separator.
 				if (BuildNameDate)
 				{
-					// "hh" is a 12-hour clock with no AM/PM marker, so builds 12 hours apart on
-					// the same day can get the same timestamp.
-					remoteName += BuildDateTime.ToString("yyyy.MM.dd@hh.mm.ss");
+					remoteName += BuildDateTime.ToString("yyyy.MM.dd@HH.mm.ss");
 				}
 
 				if (RandomBuildName)
@@ -485,7 +488,7 @@ namespace Carbon.Build
 			else
 			{
 				// Default to this..
-				remoteName = BuildDateTime.ToString("yyyy.MM.dd@hh.mm.ss");
+				remoteName = BuildDateTime.ToString("yyyy.MM.dd@HH.mm.ss");
 				remoteName += "-";
 				remoteName += RandomWord.PickAdjectiveNoun(BuildDateTime);
 				remoteName += "-" + SourceControl.Instance.GetLatestRevision().ToString();
@@ -550,6 +553,11 @@ namespace Carbon.Build
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void GenerateAssetReportFile(string logPath, string reportPath)
 		{
+			if (string.IsNullOrEmpty(reportPath))
+			{
+				return;
+			}
+
 			"Generating Asset Report File, this will take quite a while if you have a lot of assets in your build...".Log();
 			var builtAssetInfo = new Collection<ObjectInfo>();
 
