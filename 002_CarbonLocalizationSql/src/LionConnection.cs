@@ -182,7 +182,6 @@ namespace Carbon.Localization.Sql
 			private void  Report( string s )
 			{
 				DiagnosticMessageSent?.Invoke( s );
-				ConnectionStateChanged?.Invoke( mConnection.State );
 			}
 		#endregion
 		
@@ -192,7 +191,7 @@ namespace Carbon.Localization.Sql
 
 			[MethodImpl( MethodImplOptions.NoInlining )]
 			private void  OnBroadcastConnectionStatus( object  sender,  StateChangeEventArgs  e )
-			{  Report( $"Changing state From: {e.OriginalState} To: { e.CurrentState } ");  }
+			{  Report( $"Changing state From: {e.OriginalState} To: { e.CurrentState } ");  ConnectionStateChanged?.Invoke( e.CurrentState );  }
 
 			[MethodImpl( MethodImplOptions.NoInlining )]
 			private void OnMySqlInfoMessage( object sender, MySqlInfoMessageEventArgs args )
@@ -319,7 +318,9 @@ namespace Carbon.Localization.Sql
 			[MethodImpl( MethodImplOptions.NoInlining )]
 			public void Import( string language, string sourceFile, System.Collections.Generic.Dictionary<ulong, string> updates )
 			{
-				// The sourceFile argument is not used.
+				// The sourceFile argument is not used. With no updates there is nothing to import.
+				if ( updates.Count == 0 )  return;
+
 				var  query = Queries.GetImportQuery( mConnection, language, updates );
 
 				query.ExecuteNonQuery();

@@ -78,8 +78,8 @@ namespace Carbon.Localization.Sql
 		{
 			// Builds a single multi-row upsert. For example, two updates give "VALUES
 			// (@id0,@content0),(@id1,@content1)". Ids already present get their Content
-			// overwritten, and the other columns are kept. An empty dictionary leaves "VALUES"
-			// with nothing after it, which is not valid SQL.
+			// overwritten, and the other columns are kept. An empty dictionary would leave "VALUES"
+			// with nothing after it, so the callers import nothing then.
 			var query =
 			(
 			 @"

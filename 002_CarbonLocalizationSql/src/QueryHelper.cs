@@ -216,6 +216,8 @@ namespace Carbon.Localization.Sql
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public static void Import( this LionConnection connection, string language, Dictionary<ulong,string> updates )
 		{
+			if ( updates.Count == 0 )  return;
+
 			Queries.GetImportQuery( connection.SqlConnection, language, updates ).ExecuteNonQuery();
 		}
 
