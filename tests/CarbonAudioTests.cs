@@ -101,20 +101,36 @@ namespace Carbon.Tests
 		{
 			AudioDatabase<string> database = ReadDatabase();
 
-			Assert.Equal(new[] { "GrassRain", "Soft", "Default" }, database.Values.ToArray());
+			// Each entry stands under its whole combination and under its first tag alone.
+			Assert.Equal(new[] { "GrassRain", "GrassRain", "Soft", "Soft", "Default", "Default" }, database.Values.ToArray());
 			Assert.True(database.FindEntry(Tags("Grass", "Rain"), out string found));
 			Assert.Equal("GrassRain", found);
 
+			// Every Wind value rolls back to Calm, so a search at Surface's position tries Calm alone.
+			var wind = "Wind".WwiseHash();
+			foreach (string value in new[] { "Gust", "Breeze", "Storm", "Calm" })
+			{
+				mKeyValues.Add(new AudioDatabaseKeyValue { Key = wind, Value = value.WwiseHash(), RollbackValue = "Calm".WwiseHash() });
+			}
+			var gust = new AudioTagCollection();
+			gust.Add(wind, "Gust".WwiseHash());
+			Assert.False(database.FindEntry(gust, out _));
+
+			// Mud rolls back to Soft, and Soft alone is found before Rain rolls back.
 			AudioTagCollection rollback = Tags("Mud", "Rain");
 			Assert.True(database.FindEntryAndWriteBack(rollback, out found));
 			Assert.Equal("Soft", found);
-			Assert.Equal(Tags("Soft", "Clear").ToArray(), rollback.ToArray());
+			Assert.Equal(Tags("Soft", "Rain").ToArray(), rollback.ToArray());
+			AudioTagCollection exact = Tags("Grass", "Rain");
+			Assert.True(database.FindEntryAndWriteBack(exact, out found));
+			Assert.Equal(Tags("Grass", "Rain").ToArray(), exact.ToArray());
 
 			Assert.True(database.CreateFilteredQueryThenFindEntries(Tags("Lava", "Clear"), out found));
 			Assert.Equal("Default", found);
 			var unknownKeys = Tags("Grass", "Rain");
 			unknownKeys.Add("Wind".WwiseHash(), "Strong".WwiseHash());
 			Assert.False(database.CreateFilteredQueryThenFindEntries(unknownKeys, out _));
+			Assert.True(database.TryAddEntry(Tags("Mud", "Clear"), "MudClear"));
 		}
 
 		[Fact]

@@ -71,6 +71,8 @@ namespace Carbon.Audio
         public DictionaryExtensions.ValueIterator<WwiseShortID, Entry> Values { [MethodImpl(MethodImplOptions.NoInlining)] get => this.mEntries.GetValueIterator<WwiseShortID, Entry>(); }
 
         /// <summary>
+        /// Adds the entry under the combined values of the whole record and then of each smaller
+        /// leading subset of its tags, the keys that a query tries from largest to smallest.
         /// Returns false on the first combined value that is already present, leaving any earlier
         /// insertions from this call in place.
         /// </summary>
@@ -80,16 +82,17 @@ namespace Carbon.Audio
             // Rollback collections must be sized to the record before the loop, since the loop
             // iterates over them.
             this.ExpandRollbackTagsToFitRecord(insertionRecord);
+            var queryDepth = insertionRecord.Count;
             foreach (var rollbackTags in this.mRollbackTags)
             {
-                var combinedTagValues = insertionRecord.CombineValues();
+                var combinedTagValues = insertionRecord.CombineValues(queryDepth--);
                 if (!this.TryAddEntry(combinedTagValues, entry))
                 {
                     return false;
                 }
 
-                // Steps the enumerator odometer so the next iteration sees the next rollback
-                // combination in Query.
+                // Steps the enumerator odometer; the subsets inserted here come from the record,
+                // not from Query.
                 this.AdvanceRollbackTags(this.mRollbackTagEnumerators);
             }
 
@@ -355,7 +358,7 @@ namespace Carbon.Audio
             var querySize = query.Count;
             for (queryDepth = querySize; queryDepth > 0; --queryDepth)
             {
-                var queryKey = query.CombineValues();
+                var queryKey = query.CombineValues(queryDepth);
                 if (this.mEntries.TryGetValue(queryKey, out foundEntry))
                 {
                     return true;
@@ -420,8 +423,6 @@ namespace Carbon.Audio
         {
             this.KeyValues.TryGetDefaultValue(tag.Key, out var defaultValue);
 
-            // Sized by the number of registered values, not distinct rollbacks, so slots past the
-            // distinct count keep WwiseShortID.None.
             var potentialRollbackValueCount = this.KeyValues.TryGetKeyValueSet(tag.Key, out var valueToKeyMap) ? valueToKeyMap.Count : 0;
             this.mKeyIndexScratchpad.Clear();
 
@@ -433,6 +434,9 @@ namespace Carbon.Audio
                     this.mKeyIndexScratchpad.TryAdd(pair.Value.RollbackValue, 0);
                 }
             }
+
+            // Sized by the distinct rollback values, so no slot keeps a tag from an earlier key.
+            potentialRollbackValueCount = this.mKeyIndexScratchpad.Count;
 
             // Pad or trim to the exact size so the indexed writes below stay in range.
             while (rollbackValues.Count < potentialRollbackValueCount)

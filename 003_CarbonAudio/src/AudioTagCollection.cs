@@ -50,6 +50,22 @@ namespace Carbon.Audio
             return result;
         }
 
+        /// <summary>
+        /// XOR of the values of the first count tags, the leading subset that a query of that
+        /// depth looks up.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public WwiseShortID CombineValues(int count)
+        {
+            var result = WwiseShortID.None;
+            for (int i = 0; i < count; ++i)
+            {
+                result = new WwiseShortID((int) result ^ (int) this[i].Value);
+            }
+
+            return result;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public WwiseShortID CombineKeys()
         {

@@ -74,9 +74,9 @@ namespace Carbon.Audio
                         CSVEntry[] entries = EmptyArray<CSVEntry>.Empty;
 						entries = reader.ReadRange();
 
-						// Replaces the list made in LoadFileData, so Tags only holds rows from
-						// this read.
-						Tags = new List<AudioTagInfo>(entries.Length);
+						// Keeps the list made in LoadFileData, so a later read adds its new rows to
+						// the rows that the other lookups hold too.
+						Tags ??= new List<AudioTagInfo>(entries.Length);
 
                         foreach (CSVEntry entry in entries)
                         {

@@ -25,7 +25,7 @@ definitionKeys.Add(weather, WwiseShortID.None);
 var definition = new AudioDatabaseQueryDefinition(definitionKeys);
 database.QueryDefinitions.Add(definition.CombinedKeys, definition);
 footsteps.Read(Path.Combine(data, "Footsteps.csv"), database);
-Console.WriteLine($"Entries: {string.Join(", ", database.Values)}");
+Console.WriteLine($"Entries: {string.Join(", ", database.Values.Distinct())}");
 
 AudioTagCollection Tags(string surfaceName, string weatherName)
 {
