@@ -423,7 +423,7 @@ namespace Carbon.Audio
         {
             this.KeyValues.TryGetDefaultValue(tag.Key, out var defaultValue);
 
-            var potentialRollbackValueCount = this.KeyValues.TryGetKeyValueSet(tag.Key, out var valueToKeyMap) ? valueToKeyMap.Count : 0;
+            this.KeyValues.TryGetKeyValueSet(tag.Key, out var valueToKeyMap);
             this.mKeyIndexScratchpad.Clear();
 
             if (valueToKeyMap != null)
@@ -436,7 +436,7 @@ namespace Carbon.Audio
             }
 
             // Sized by the distinct rollback values, so no slot keeps a tag from an earlier key.
-            potentialRollbackValueCount = this.mKeyIndexScratchpad.Count;
+            var potentialRollbackValueCount = this.mKeyIndexScratchpad.Count;
 
             // Pad or trim to the exact size so the indexed writes below stay in range.
             while (rollbackValues.Count < potentialRollbackValueCount)

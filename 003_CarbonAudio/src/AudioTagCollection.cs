@@ -41,13 +41,7 @@ namespace Carbon.Audio
         [MethodImpl(MethodImplOptions.NoInlining)]
         public WwiseShortID CombineValues()
         {
-            var result = WwiseShortID.None;
-            for (int i = 0, count = this.Count; i < count; ++i)
-            {
-                result = new WwiseShortID((int) result ^ (int) this[i].Value);
-            }
-
-            return result;
+            return this.CombineValues(this.Count);
         }
 
         /// <summary>
