@@ -12,7 +12,7 @@ using Xunit;
 namespace Carbon.Tests
 {
 	/// <summary>
-	/// Runs against the MariaDB server that 002_CarbonLocalizationSql/db/start-mariadb.sh starts;
+	/// Runs against the MariaDB server that Carbon.Localization.Sql/db/start-mariadb.sh starts;
 	/// the schema is loaded anew before each test.
 	/// </summary>
 	public class LocalizationSqlTests : IDisposable

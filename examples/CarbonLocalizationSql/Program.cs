@@ -6,7 +6,7 @@ using Carbon.Localization.Core;
 using Carbon.Localization.Sql;
 
 // The caller's part: connect to the localization server started by
-// 002_CarbonLocalizationSql/db/start-mariadb.sh and maintain the texts of a game.
+// Carbon.Localization.Sql/db/start-mariadb.sh and maintain the texts of a game.
 string Setting(string name, string fallback) => Environment.GetEnvironmentVariable(name) ?? fallback;
 var lion = new LionConnection(Setting("CARBON_SQL_SERVER", "localhost"), Setting("CARBON_SQL_PORT", "3306"), "localization",
 	Setting("CARBON_SQL_USER", "carbon"), new NetworkCredential("", Setting("CARBON_SQL_PASSWORD", "carbon")).SecurePassword);
