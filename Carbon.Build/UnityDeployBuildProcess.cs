@@ -638,7 +638,7 @@ namespace Carbon.Build
 		private string GetAssetName(string assetPath)
 		{
 			// Also splits on ':' so Unity entries like "file:object" keep only the last part.
-			string[] pathFragments = assetPath.Split(new char[3]
+			string[] pathFragments = assetPath.Split(new char[]
 			{
 				  Path.DirectorySeparatorChar,
 				  Path.AltDirectorySeparatorChar,
@@ -674,7 +674,7 @@ namespace Carbon.Build
 
 					// Split into lines
 
-					allLogLines = logContents.Split(new string[1] { Environment.NewLine }, StringSplitOptions.None);
+					allLogLines = logContents.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
 				}
 			}
 
@@ -796,8 +796,7 @@ namespace Carbon.Build
 
 			if (copySubDirs)
 			{
-				DirectoryInfo[] array = dirs;
-				foreach (DirectoryInfo subDirectoryInfo in array)
+				foreach (DirectoryInfo subDirectoryInfo in dirs)
 				{
 					string subDestDirName = Path.Combine(destDirName, subDirectoryInfo.Name);
 					DirectoryCopy(subDirectoryInfo.FullName, subDestDirName, copySubDirs);
