@@ -378,14 +378,11 @@ namespace Carbon.Localization.Sql
 				// the query throw.
 				Debug.Assert( SupportedLanguages.Contains( mDefaultLanguage ) );
 
-				var  lang  =  mDefaultLanguage;
-				{
-					var  query = Queries.GetMetadataQuery( mConnection, id, lang );
+				var  query = Queries.GetMetadataQuery( mConnection, id, mDefaultLanguage );
 
-					if ( query.TryGetQueryResult( out LocalizationMetadata metadata1 ) )
-					{
-						result = metadata1;
-					}
+				if ( query.TryGetQueryResult( out LocalizationMetadata languageMetadata ) )
+				{
+					result = languageMetadata;
 				}
 
 				metadata = default( LocalizationMetadata );
@@ -446,8 +443,6 @@ namespace Carbon.Localization.Sql
 			[MethodImpl( MethodImplOptions.NoInlining )]
 			public bool TrySelectMasterEntry( ulong id, out LynxMasterLocEntry entry )
 			{
-				// The assignment is overwritten by the call that follows.
-				entry = default( LynxMasterLocEntry );
 				return this.TrySelectMasterLocEntry( id, out entry );
 			}
 

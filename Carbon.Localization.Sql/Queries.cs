@@ -67,9 +67,9 @@ namespace Carbon.Localization.Sql
 
 			//create the query
 
-			var table = new MySqlCommand( query, connection );
+			var queryCmd = new MySqlCommand( query, connection );
 
-			return table;
+			return queryCmd;
 		}
 
 
@@ -234,9 +234,9 @@ namespace Carbon.Localization.Sql
 
 			//create the table
 
-			var table = new MySqlCommand( query, connection );
+			var queryCmd = new MySqlCommand( query, connection );
 
-			return table;
+			return queryCmd;
 		}
 
 		/// <summary>

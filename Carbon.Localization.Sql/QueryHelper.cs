@@ -93,8 +93,7 @@ namespace Carbon.Localization.Sql
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public static DataTable  GetLanguageTable( this LionConnection connection, string language )
 		{
-			var lang = language;
-			var query = Queries.GetTableQuery( connection.SqlConnection, lang, connection.DefaultLanguage );
+			var query = Queries.GetTableQuery( connection.SqlConnection, language, connection.DefaultLanguage );
 
 			// Unlike LionConnection.GetLanguageTable, this version throws on zero rows and does
 			// not create a missing table.
@@ -132,13 +131,11 @@ namespace Carbon.Localization.Sql
 			foreach ( var lang in languages )
 			{
 				var query = Queries.GetMetadataQuery( connection.SqlConnection, id, lang );
-				{
-					var success = query.TryGetQueryResult( out LocalizationMetadata metadata1 );
+				var success = query.TryGetQueryResult( out LocalizationMetadata languageMetadata );
 
-					if ( success )
-					{
-						result = new LocalizationMetadata { ID = id, Speaker = result?.Speaker ?? metadata1.Speaker, Notes = result?.Notes ?? metadata1.Notes };
-					}
+				if ( success )
+				{
+					result = new LocalizationMetadata { ID = id, Speaker = result?.Speaker ?? languageMetadata.Speaker, Notes = result?.Notes ?? languageMetadata.Notes };
 				}
 			}
 
@@ -227,14 +224,13 @@ namespace Carbon.Localization.Sql
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public static void Export( this LionConnection connection, string language, out Dictionary<ulong, string> entries )
 		{
-            var query = Queries.GetExportQuery( connection.SqlConnection, language );
-			{
-				var  success = query.TryGetIDResult( "id", "translatedLanguage", out entries );
-                // Both a failed read and an empty result come back as a new empty dictionary,
-                // never null.
-                if ( success && entries?.Count > 0 )
-                    return;
-			}
+			var query = Queries.GetExportQuery( connection.SqlConnection, language );
+			var  success = query.TryGetIDResult( "id", "translatedLanguage", out entries );
+			// Both a failed read and an empty result come back as a new empty dictionary, never
+			// null.
+			if ( success && entries?.Count > 0 )
+				return;
+
 			entries = new Dictionary<ulong, string>();
 		}
 

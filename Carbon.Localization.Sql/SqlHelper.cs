@@ -132,10 +132,10 @@ namespace Carbon.Localization.Sql
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public static bool TryGetDataTable( this MySqlCommand cmd, out DataTable dataTable )
 		{
-			var reader	= new MySqlDataAdapter( cmd );
+			var adapter	= new MySqlDataAdapter( cmd );
 			dataTable	= new DataTable();
 			// Zero rows counts as failure, even though the table's schema is filled.
-			if ( reader.Fill( dataTable ) == 0 )
+			if ( adapter.Fill( dataTable ) == 0 )
 				return  false;
 
 			return  true;
@@ -158,12 +158,9 @@ namespace Carbon.Localization.Sql
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		public static void GetLocalizationMetadata( ref LocalizationMetadata  metadata, MySqlDataReader reader )
 		{
-			var  sp		= reader.GetNullableString(	"Speaker" );
-			var  nt		= reader.GetNullableString(	"Notes" );
-
 			metadata.ID          = reader.GetUInt64( "ID" );
-			metadata.Speaker     = sp;
-			metadata.Notes       = nt;
+			metadata.Speaker     = reader.GetNullableString( "Speaker" );
+			metadata.Notes       = reader.GetNullableString( "Notes" );
 		}
 
 		/// <summary>
