@@ -402,13 +402,11 @@ namespace Carbon.Audio
                     throw new InvalidOperationException("The queryDefinition and types parameters must describe the same target key.", new KeyNotFoundException($"Could not find entry in inputTags or types for key '{queryTag.Key}'"));
                 }
 
-                this.KeyValues.TryGetDefaultValue(queryTag.Key, out var defaultValue);
-
                 AudioTag outputTag;
                 outputTag.Key = queryTag.Key;
                 // Keeps the input value only when the key has a default and the value is
                 // registered for that key; otherwise the default is used.
-                outputTag.Value = this.KeyValues.TryGetDefaultValue(queryTag.Key, out defaultValue) && this.KeyValues.ContainsValue(queryTag.Key, inputTag.Value) ? inputTag.Value : defaultValue;
+                outputTag.Value = this.KeyValues.TryGetDefaultValue(queryTag.Key, out var defaultValue) && this.KeyValues.ContainsValue(queryTag.Key, inputTag.Value) ? inputTag.Value : defaultValue;
 
                 outputTags.Add(outputTag);
             }
@@ -421,8 +419,6 @@ namespace Carbon.Audio
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FindTagRollbackValues(AudioTag tag, Collection<AudioTag> rollbackValues)
         {
-            this.KeyValues.TryGetDefaultValue(tag.Key, out var defaultValue);
-
             this.KeyValues.TryGetKeyValueSet(tag.Key, out var valueToKeyMap);
             this.mKeyIndexScratchpad.Clear();
 
@@ -441,10 +437,10 @@ namespace Carbon.Audio
             // Pad or trim to the exact size so the indexed writes below stay in range.
             while (rollbackValues.Count < potentialRollbackValueCount)
             {
-                AudioTag _;
-                _.Key = tag.Key;
-                _.Value = WwiseShortID.None;
-                rollbackValues.Add(_);
+                AudioTag placeholderTag;
+                placeholderTag.Key = tag.Key;
+                placeholderTag.Value = WwiseShortID.None;
+                rollbackValues.Add(placeholderTag);
             }
 
             while (rollbackValues.Count > potentialRollbackValueCount)

@@ -71,8 +71,7 @@ namespace Carbon.Audio
                 {
                     using (CSVReader<CSVEntry> reader = new CSVReader<CSVEntry>(csv))
                     {
-                        CSVEntry[] entries = EmptyArray<CSVEntry>.Empty;
-						entries = reader.ReadRange();
+                        CSVEntry[] entries = reader.ReadRange();
 
 						// Keeps the list made in LoadFileData, so a later read adds its new rows to
 						// the rows that the other lookups hold too.

@@ -14,7 +14,7 @@ namespace Carbon.Audio
     {
         private Dictionary<int, ExternalAudioSourceFileMetadata> mExternalSourceFileMetadataByLocID;
         private Dictionary<string, ExternalAudioSourceFileMetadata> mExternalSourceFileMetadataByFilename;
-        private ExternalAudioSourcesMetadata mWwiseProjectData;
+        private ExternalAudioSourcesMetadata mMetadata;
 
         /// <summary>
         /// Reads an ExternalAudioSourcesMetadata JSON file; files with a loc ID are found by it, and
@@ -23,10 +23,10 @@ namespace Carbon.Audio
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ExternalAudioSourcesMetadataService(string metadataFilename)
         {
-            this.mWwiseProjectData = ObjectSerializerPersister.PersistFromString<ExternalAudioSourcesMetadata>(IOUtils.ReadAllText(metadataFilename));
+            this.mMetadata = ObjectSerializerPersister.PersistFromString<ExternalAudioSourcesMetadata>(IOUtils.ReadAllText(metadataFilename));
             this.mExternalSourceFileMetadataByLocID = new Dictionary<int, ExternalAudioSourceFileMetadata>();
             this.mExternalSourceFileMetadataByFilename = new Dictionary<string, ExternalAudioSourceFileMetadata>();
-            foreach (var metadata in this.mWwiseProjectData.Files)
+            foreach (var metadata in this.mMetadata.Files)
             {
                 if (metadata.HasLocID)
                 {

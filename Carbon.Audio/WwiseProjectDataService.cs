@@ -296,9 +296,9 @@ namespace Carbon.Audio
 
             // The stack stays empty, so every name is built from the "Events" root and the event
             // name only.
-            foreach (WwiseProjectObject parent in Events)
+            foreach (WwiseProjectObject projectEvent in Events)
             {
-                mFullyQualifiedNames[parent.Guid] = NamesUtil.BuildFullyQualifiedName(stack, "Events", parent.Name);
+                mFullyQualifiedNames[projectEvent.Guid] = NamesUtil.BuildFullyQualifiedName(stack, "Events", projectEvent.Name);
             }
         }
 

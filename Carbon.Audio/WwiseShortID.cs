@@ -114,11 +114,9 @@ namespace Carbon.Audio
 		/// <param name="b">Second Short ID</param>
 		public static WwiseShortID Combine(WwiseShortID a, WwiseShortID b)
 		{
-			uint hashA = (uint)a;
-
 			const uint kDiscriminator = 16777619;
-			uint theHash = hashA;
-			theHash ^= (uint)b;
+			uint theHash = a;
+			theHash ^= b;
 			// Multiplication wraps modulo 2^32 because the code runs unchecked by default.
 			theHash *= kDiscriminator;
 
